@@ -79,5 +79,9 @@ namespace PhoneScriptBuilder.DataModel
             }
         }
         public string selectedfieldvalue { get; set; }
+        /// <summary>
+        /// Every field is offered when a sample call asks for the database values.
+        /// </summary>
+        public bool use_for_sample_script { get; } = true;
     }
 }

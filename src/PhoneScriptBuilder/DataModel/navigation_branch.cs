@@ -42,6 +42,13 @@ namespace PhoneScriptBuilder.DataModel
         public panel_navigation_details branch_selected_panel { get; set; }
 
         /// <summary>
+        /// The Word export's "result to panel" line for this branch: its condition, then the target
+        /// panel of a Skip or the ticked results of an End Call.
+        /// </summary>
+        public string navigation_branch_result => condition_description;
+        public string navigation_branch_panel => branch_action == "Skip" ? branch_selected_panel?.panel_index.ToString() : branch_selected_results_display;
+
+        /// <summary>
         /// Builds readable text for a condition group, recursing into sub groups. "None" turns each
         /// test into !=, and "Any" joins with OR while every other type joins with AND. Example:
         /// Any with a=1 and b=2 gives "(a = 1) OR (b = 2)". An empty group with no sub groups shows

@@ -3,28 +3,18 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNetCore.Components;
 using PhoneScriptBuilder.DataModel;
-using static PhoneScriptBuilder.DataModel.samplescriptmodel;
+using PhoneScriptBuilder.DataModel.samplescriptmodel;
 
 namespace PhoneScriptBuilder.Pages
 {
 
     public partial class Index
     {
-        bool CallResultsOpen = false;
-        bool MergeFieldsOpen = false;
-        bool EditPanelOpen = false;
-
-        private PhoneScriptBuilderM PSBM { get; set; }
-
         public scriptpanel SelectedScriptPanel { get; set; }
         public panel_navigation SelectedPanelNavigation { get; set; }
         public navigation_branch SelectedBranch { get; set; }
         public SampleScript SS { get; set; }
         public database_fields SelectedDBF { get; set; }
-
-
-        string originalvariablename;
-        List<merge_fields> originalmfs;
 
         /// <summary>
         /// Removes a panel, clears every navigation and branch link that pointed at it, then

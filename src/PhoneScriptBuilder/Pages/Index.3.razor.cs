@@ -8,24 +8,12 @@ using Microsoft.JSInterop;
 using NCalc;
 using PhoneScriptBuilder.DataModel;
 using PhoneScriptBuilder.DataModel.samplescriptmodel;
-using Syncfusion.Blazor.Popups;
 using Syncfusion.Blazor.RichTextEditor;
 
 namespace PhoneScriptBuilder.Pages
 {
     public partial class Index
     {
-        #region State
-        bool BranchingModalOpen = false;
-        bool ConditionModalOpen = false;
-        bool SampleScriptModalOpen = false;
-        bool SampleScriptFieldChoicesOpen = false;
-
-        #region MergeField HTML
-        SfRichTextEditor RteObj;
-        #endregion
-        #endregion
-
         #region Actions
         #region Add Nav
         void AddNewNavigation()

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Microsoft.AspNetCore.Components;
-using Syncfusion.Blazor;
 
 using PhoneScriptBuilder.DataModel;
 using PhoneScriptBuilder.DataModel.samplescriptmodel;
@@ -20,16 +19,6 @@ namespace PhoneScriptBuilder.Pages
 {
     public partial class Index : ComponentBase
     {
-        bool EndCallresultsModalOpen;
-
-        bool ExportScriptModalOpen;
-
-        bool DBFieldsOpen;
-
-        bool DBFieldsChoicesModalOpen;
-
-        bool SampleScriptFieldChoicesOpen;
-
         async Task SampleScriptBtnClick(panel_navigation _navigation)
         {
             // Answers are recorded only for data-collection panels that have a variable name;
@@ -385,7 +374,6 @@ namespace PhoneScriptBuilder.Pages
             SelectedScriptPanel.panel_variable_name = SelectedScriptPanel.panel_variable_name.Replace(" ", "");
         }
 
-        string originalvariablename;
         private void ValidateDuplicates()
         {
             // A rename is refused while any branch condition, or condition in a first-level sub

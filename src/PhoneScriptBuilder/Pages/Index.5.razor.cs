@@ -13,9 +13,7 @@ using Microsoft.JSInterop;
 using Syncfusion.Blazor.RichTextEditor;
 using Syncfusion.DocIO;
 using Syncfusion.DocIO.DLS;
-using Syncfusion.Blazor;
 using PhoneScriptBuilder;
-using PhoneScriptBuilder.Shared;
 using PhoneScriptBuilder.DataModel;
 using PhoneScriptBuilder.DataModel.samplescriptmodel;
 
@@ -25,8 +23,6 @@ namespace PhoneScriptBuilder.Pages{
     {
         [Inject] private IJSRuntime JS { get; set; }
         [Inject] private PhoneScriptBuilderM PSBM { get; set; }
-
-        private SfRichTextEditor RteObj;
         private object[] Tools = new object[]
         {
         "Bold", "Italic", "Underline", "StrikeThrough", "FontName", "FontSize", "FontColor", "BackgroundColor", "LowerCase", "UpperCase",

@@ -11,7 +11,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using HtmlAgilityPack;
-using Syncfusion.Blazor.Data;
 
 namespace PhoneScriptBuilder.Pages
 {

@@ -1,12 +1,9 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
-using Syncfusion.Blazor;
-using Syncfusion.Blazor.DropDowns;
 using Syncfusion.Blazor.RichTextEditor;
 using System;
 using System.Net.Http;
-using PhoneScriptBuilder.Classes;
 using PhoneScriptBuilder;
 using HtmlAgilityPack;
 using Newtonsoft.Json;
@@ -15,7 +12,6 @@ using Syncfusion.DocIO;
 
 namespace PhoneScriptBuilder.Pages
 {
-    [Route("/")]
     public partial class Index : ComponentBase
     {
         /// <summary>
