@@ -18,5 +18,12 @@ namespace PhoneScriptBuilder.Components
         /// </summary>
         [Parameter]
         public EventCallback<int> SubGroupRemoved { get; set; }
+
+        /// <summary>
+        /// The page's current script, whose variables the conditions offer; handed down to nested
+        /// groups, so it follows File > New and Open.
+        /// </summary>
+        [Parameter]
+        public PhoneScriptBuilderM PSBM { get; set; }
     }
 }

@@ -12,7 +12,7 @@ namespace PhoneScriptBuilder.DataModel
     /// </summary>
     public class ExportScriptM
     {
-        private string _Format = "Excel";
+        private string _Format = "Word";
         public string DatabaseName { get; set; } = "";
         public string DatabaseSchema { get; set; } = "dbo";
         public string DatabaseScriptName { get; set; } = "";
@@ -144,7 +144,7 @@ namespace PhoneScriptBuilder.DataModel
                 sb.Append("[panel_field_type] varchar(50),"); sb.AppendLine();
                 sb.Append("[panel_variable_name] varchar(500),"); sb.AppendLine();
                 sb.Append("[panel_data_required] bit,"); sb.AppendLine();
-                sb.Append("[panel_data_choices] bit,"); sb.AppendLine();
+                sb.Append("[panel_data_choices] varchar(max),"); sb.AppendLine();
                 sb.Append("[panel_json] varchar(max),"); sb.AppendLine();
                 // No line break follows this column, so the CONSTRAINT clause continues on the
                 // same line after the comma.
@@ -190,8 +190,6 @@ namespace PhoneScriptBuilder.DataModel
                     // Blank optional text is written as SQL NULL rather than an empty string.
                     sb.Append((String.IsNullOrWhiteSpace(mf.panel_field_type) ? "NULL" : "N'" + mf.panel_field_type.Replace("'", "''") + "'") + ", ");
                     sb.Append((String.IsNullOrWhiteSpace(mf.panel_variable_name) ? "NULL" : "N'" + mf.panel_variable_name.Replace("'", "''") + "'") + ", " + (mf.panel_data_required ? "1" : "0") + ", ");
-                    // This string goes into a column declared as bit, so choice text other than a
-                    // value SQL Server can convert to bit will make the insert fail.
                     sb.Append((String.IsNullOrWhiteSpace(mf.panel_data_choices) ? "NULL" : "N'" + mf.panel_data_choices.Replace("'", "''") + "'") + ", "); 
                     // The whole panel, including its navigations and computed summary properties,
                     // is stored as JSON next to the separate columns.

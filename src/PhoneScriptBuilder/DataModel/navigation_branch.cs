@@ -57,11 +57,11 @@ namespace PhoneScriptBuilder.DataModel
         public string GetConditionsDesc(condition_group cg)
         {
             var senteceConnectorText = "Click to edit";
+            var groupOperator = cg.condition_type == "Any" ? " OR " : " AND ";
 
             if (cg.branching_conditions.Any())
             {
                 var stringoperator = cg.condition_type == "None" ? " != " : " = ";
-                var groupOperator = cg.condition_type == "Any" ? " OR " : " AND ";
                 senteceConnectorText = string.Join(groupOperator, cg.branching_conditions.Select(a => "(" + a.variable_name + stringoperator + a.variable_value + ")").ToList());
 
                 if (cg.sub_groups.Any())
@@ -70,11 +70,14 @@ namespace PhoneScriptBuilder.DataModel
                 }
             }
 
-            // Sub groups are appended back to back without an operator between them, and one with
-            // no conditions still returns the "Click to edit" placeholder.
+            // Sub groups are joined with the group's operator; one with no conditions still
+            // returns the "Click to edit" placeholder.
             foreach (var cg2 in cg.sub_groups)
             {
-
+                if (cg2 != cg.sub_groups.First())
+                {
+                    senteceConnectorText += groupOperator;
+                }
                 senteceConnectorText += "(";
                 senteceConnectorText += GetConditionsDesc(cg2);
                 senteceConnectorText += ")";

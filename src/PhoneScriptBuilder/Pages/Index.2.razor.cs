@@ -18,7 +18,7 @@ namespace PhoneScriptBuilder.Pages
 
         /// <summary>
         /// Removes a panel, clears every navigation and branch link that pointed at it, then
-        /// renumbers the remaining panels so indices run 1..n without gaps.
+        /// renumbers the remaining panels so indices run 1..n without gaps, and the links with them.
         /// </summary>
         private void DeletePanel(int panel_index)
         {
@@ -45,12 +45,19 @@ namespace PhoneScriptBuilder.Pages
             }
 
             // Renumbering in existing index order keeps the relative order. For example, panels
-            // 1,2,3,4 with 2 deleted become 1,2,3.
+            // 1,2,3,4 with 2 deleted become 1,2,3, and a link to 4 becomes a link to 3.
             var i = 1;
+            var newindexes = new Dictionary<int, int>();
             foreach (var panel in PSBM.script_panels.OrderBy(a => a.panel_index))
             {
+                newindexes[panel.panel_index] = i;
                 panel.panel_index = i;
                 i++;
+            }
+            // A branch may share its navigation's link object, so each link is renumbered once.
+            foreach (var link in PSBM.script_panels.SelectMany(a => a.panel_navigations).SelectMany(a => a.navigation_branches.Select(b => b.branch_selected_panel).Append(a.navigation_selected_panel)).Where(a => a != null).Distinct())
+            {
+                link.panel_index = newindexes[link.panel_index];
             }
             StateHasChanged();
         }
@@ -109,12 +116,18 @@ namespace PhoneScriptBuilder.Pages
             }
 
             // Call results are renumbered the same way as panels, so indices stay contiguous from
-            // 1.
+            // 1, and the navigations' and branches' items follow their results.
             var i = 1;
+            var newindexes = new Dictionary<int, int>();
             foreach (var cr in PSBM.script_call_results.OrderBy(a => a.call_result_index))
             {
+                newindexes[cr.call_result_index] = i;
                 cr.call_result_index = i;
                 i++;
+            }
+            foreach (var item in PSBM.script_panels.SelectMany(a => a.panel_navigations).SelectMany(a => a.navigation_branches.SelectMany(b => b.branch_selected_results).Concat(a.navigation_selected_results)))
+            {
+                item.result_index = newindexes[item.result_index];
             }
             StateHasChanged();
         }

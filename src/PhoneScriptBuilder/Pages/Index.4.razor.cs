@@ -172,16 +172,15 @@ namespace PhoneScriptBuilder.Pages
         public string BuildStringFormula(condition_group cg)
         {
             string sformula = "";
+            string stringoperator = " == ";
+            // "None" reuses the "and" joiner with "!=", so every listed value must differ;
+            // "Any" joins with "or"; any other type requires all to match.
+            if (cg.condition_type == "None") { stringoperator = " != "; }
+            string groupoperator = " and ";
+            if (cg.condition_type == "Any") { groupoperator = " or "; }
 
             if (cg.branching_conditions.Any())
             {
-                string stringoperator = " == ";
-                // "None" reuses the "and" joiner with "!=", so every listed value must differ;
-                // "Any" joins with "or"; any other type requires all to match.
-                if (cg.condition_type == "None") { stringoperator = " != "; }
-                string groupoperator = " and ";
-                if (cg.condition_type == "Any") { groupoperator = " or "; }
-
                 List<branching_condition> newbclist = new List<branching_condition>();
 
                 foreach (var bc in cg.branching_conditions)
@@ -231,15 +230,9 @@ namespace PhoneScriptBuilder.Pages
 
             
 
-            // Sub groups are appended one after another with no operator between them, and each is
-            // wrapped in brackets; with several sub groups, or with no conditions of its own,
-            // nothing joins them.
-            foreach (var scg in cg.sub_groups)
-            {
-                sformula += "(";
-                sformula += BuildStringFormula(scg);
-                sformula += ")";
-            }
+            // Each sub group is wrapped in brackets and joined to the next with the group's own
+            // operator.
+            sformula += String.Join(groupoperator, cg.sub_groups.Select(scg => "(" + BuildStringFormula(scg) + ")"));
 
             return sformula;
         }
