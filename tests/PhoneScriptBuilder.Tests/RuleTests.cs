@@ -70,7 +70,7 @@ namespace PhoneScriptBuilder.Tests
         }
 
         [Fact]
-        public void DeletePanel_ClearsLinksToItAndRenumbersSharedLinksOnce()
+        public void DeletePanel_ClearsLinksToItAndRenumbersBranchLinks()
         {
             AddPanels(4);
             Navigate(4, "Back", "Skip", 2);
@@ -230,9 +230,10 @@ namespace PhoneScriptBuilder.Tests
             Click("+ New Condition");
             Page.Find(".branching-condition-btn").Click();
             Page.FindAll(".condition-edit-title .condition-btn")[1].Click();
-            Page.FindAll(".newconditionnest-title .condition-btn")[0].Click();
+            Page.FindAll(".newconditionnest-title .condition-btn")[1].Click();
+            Page.FindAll(".newconditionnest-title .condition-btn")[3].Click();
 
-            Assert.Equal(new[] { "--Select Variable--", "fresh" }, Page.Find(".conditionadditionsublist .conditionitems select").QuerySelectorAll("option").Select(a => a.TextContent));
+            Assert.Equal(new[] { "--Select Variable--", "fresh" }, Page.Find(".conditionadditionsublist .conditionadditionsublist .conditionitems select").QuerySelectorAll("option").Select(a => a.TextContent));
         }
     }
 }

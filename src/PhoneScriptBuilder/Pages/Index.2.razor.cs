@@ -54,8 +54,7 @@ namespace PhoneScriptBuilder.Pages
                 panel.panel_index = i;
                 i++;
             }
-            // A branch may share its navigation's link object, so each link is renumbered once.
-            foreach (var link in PSBM.script_panels.SelectMany(a => a.panel_navigations).SelectMany(a => a.navigation_branches.Select(b => b.branch_selected_panel).Append(a.navigation_selected_panel)).Where(a => a != null).Distinct())
+            foreach (var link in PSBM.script_panels.SelectMany(a => a.panel_navigations).SelectMany(a => a.navigation_branches.Select(b => b.branch_selected_panel).Append(a.navigation_selected_panel)).Where(a => a != null))
             {
                 link.panel_index = newindexes[link.panel_index];
             }
