@@ -101,6 +101,9 @@ namespace Syncfusion.DocIO.DLS
         }
     }
 
+    /// <summary>
+    /// An A4 page, so that the 760-point tables fit between 37-point margins in landscape.
+    /// </summary>
     public class WPageSetup
     {
         public Spacing Margins { get; } = new Spacing();
@@ -111,7 +114,7 @@ namespace Syncfusion.DocIO.DLS
             var landscape = Orientation == PageOrientation.Landscape;
             var margin = WordDocument.Twips(Margins.All);
             return new W.SectionProperties(
-                new W.PageSize { Width = landscape ? 15840U : 12240U, Height = landscape ? 12240U : 15840U, Orient = landscape ? W.PageOrientationValues.Landscape : W.PageOrientationValues.Portrait },
+                new W.PageSize { Width = landscape ? 16838U : 11906U, Height = landscape ? 11906U : 16838U, Orient = landscape ? W.PageOrientationValues.Landscape : W.PageOrientationValues.Portrait },
                 new W.PageMargin { Top = int.Parse(margin), Bottom = int.Parse(margin), Left = uint.Parse(margin), Right = uint.Parse(margin) });
         }
     }
