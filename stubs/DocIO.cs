@@ -112,10 +112,10 @@ namespace Syncfusion.DocIO.DLS
         internal W.SectionProperties ToOpenXml()
         {
             var landscape = Orientation == PageOrientation.Landscape;
-            var margin = WordDocument.Twips(Margins.All);
+            var margin = (int)Math.Round(Margins.All * 20);
             return new W.SectionProperties(
                 new W.PageSize { Width = landscape ? 16838U : 11906U, Height = landscape ? 11906U : 16838U, Orient = landscape ? W.PageOrientationValues.Landscape : W.PageOrientationValues.Portrait },
-                new W.PageMargin { Top = int.Parse(margin), Bottom = int.Parse(margin), Left = uint.Parse(margin), Right = uint.Parse(margin) });
+                new W.PageMargin { Top = margin, Bottom = margin, Left = (uint)margin, Right = (uint)margin });
         }
     }
 
