@@ -67,7 +67,7 @@ namespace PhoneScriptBuilder.Tests
         {
             var nav = new panel_navigation { navigation_index = Script.script_panels.Single(a => a.panel_index == panel_index).panel_navigations.Count + 1, navigation_text = text, navigation_action = action };
             nav.navigation_selected_panel = skip_to == 0 ? null : new panel_navigation_details { panel_index = skip_to };
-            nav.navigation_selected_results = Script.script_call_results.Select(a => new call_result_items { result_index = a.call_result_index, result_abbreviation = a.abbreviation, result_selected = results.Contains(a.call_result_index) }).ToList();
+            nav.navigation_selected_results = ResultItems(results.Contains);
             Script.script_panels.Single(a => a.panel_index == panel_index).panel_navigations.Add(nav);
             return nav;
         }
@@ -78,9 +78,14 @@ namespace PhoneScriptBuilder.Tests
             branch.branch_conditions.condition_type = type;
             branch.branch_conditions.branching_conditions = conditions.Select((c, i) => new branching_condition { branch_index = i + 1, variable_name = c.name, variable_value = c.value }).ToList();
             branch.branch_selected_panel = skip_to == 0 ? null : new panel_navigation_details { panel_index = skip_to };
-            branch.branch_selected_results = Script.script_call_results.Select(a => new call_result_items { result_index = a.call_result_index, result_abbreviation = a.abbreviation, result_selected = skip_to == 0 }).ToList();
+            branch.branch_selected_results = ResultItems(a => skip_to == 0);
             nav.navigation_branches.Add(branch);
             return branch;
+        }
+
+        private List<call_result_items> ResultItems(Func<int, bool> selected)
+        {
+            return Script.script_call_results.Select(a => new call_result_items { result_index = a.call_result_index, result_abbreviation = a.abbreviation, result_selected = selected(a.call_result_index) }).ToList();
         }
 
         protected void AddResult(string abbreviation, string description, bool always_selectable = false)
