@@ -42,7 +42,7 @@ namespace PhoneScriptBuilder.Tests
         }
 
         /// <summary>
-        /// Adds panels through the "+" button, then shows the model's changes made by the caller.
+        /// Adds panels through the "+" button.
         /// </summary>
         protected void AddPanels(int count)
         {
