@@ -39,6 +39,9 @@ namespace PhoneScriptBuilder.Tests
 
             Assert.Equal("(a = 1) OR (b = 2) OR ((c != 3)) OR (Click to edit)", branch.condition_description);
             Assert.Equal("Click to edit", new navigation_branch().condition_description);
+            var onlysubgroup = Group("All");
+            onlysubgroup.sub_groups.Add(Group("All", ("Reason", "Pain")));
+            Assert.Equal("((Reason = Pain))", new navigation_branch { branch_conditions = onlysubgroup }.condition_description);
         }
 
         [Fact]
@@ -137,6 +140,8 @@ namespace PhoneScriptBuilder.Tests
             Page.Find(".variablenameinput").Blur();
             Assert.Null(Script.script_panels[2].panel_variable_name);
             Assert.Equal(1, Alerts("NoDuplicatesAllowedAlert"));
+            Page.Find(".variablenameinput").KeyUp(Key.Tab);
+            Assert.Null(Script.script_panels[2].panel_variable_name);
         }
 
         [Fact]

@@ -56,7 +56,7 @@ namespace PhoneScriptBuilder.DataModel
         /// </summary>
         public string GetConditionsDesc(condition_group cg)
         {
-            var senteceConnectorText = "Click to edit";
+            var senteceConnectorText = cg.sub_groups.Any() ? "" : "Click to edit";
             var groupOperator = cg.condition_type == "Any" ? " OR " : " AND ";
 
             if (cg.branching_conditions.Any())
@@ -70,8 +70,8 @@ namespace PhoneScriptBuilder.DataModel
                 }
             }
 
-            // Sub groups are joined with the group's operator; one with no conditions still
-            // returns the "Click to edit" placeholder.
+            // Sub groups are joined with the group's operator; an empty one with no sub groups
+            // of its own returns the "Click to edit" placeholder.
             foreach (var cg2 in cg.sub_groups)
             {
                 if (cg2 != cg.sub_groups.First())

@@ -364,7 +364,7 @@ namespace PhoneScriptBuilder.Pages
             }
             // Spaces are stripped on every key-up, not just after Space, so pasted names lose
             // their spaces too.
-            SelectedScriptPanel.panel_variable_name = SelectedScriptPanel.panel_variable_name.Replace(" ", "");
+            SelectedScriptPanel.panel_variable_name = SelectedScriptPanel.panel_variable_name?.Replace(" ", "");
         }
 
         private void ValidateDuplicates()
