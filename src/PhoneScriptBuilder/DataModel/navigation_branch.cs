@@ -70,21 +70,9 @@ namespace PhoneScriptBuilder.DataModel
                 }
             }
 
-            // Sub groups are joined with the group's operator; an empty one with no sub groups
-            // of its own returns the "Click to edit" placeholder.
-            foreach (var cg2 in cg.sub_groups)
-            {
-                if (cg2 != cg.sub_groups.First())
-                {
-                    senteceConnectorText += groupOperator;
-                }
-                senteceConnectorText += "(";
-                senteceConnectorText += GetConditionsDesc(cg2);
-                senteceConnectorText += ")";
-
-
-            }
-
+            // Each sub group is wrapped in brackets and joined to the next with the group's own
+            // operator; an empty one with no sub groups of its own reads "Click to edit".
+            senteceConnectorText += string.Join(groupOperator, cg.sub_groups.Select(cg2 => "(" + GetConditionsDesc(cg2) + ")"));
 
             return senteceConnectorText;
         }
