@@ -67,9 +67,9 @@ namespace Syncfusion.DocIO.DLS
         {
         }
 
-        internal static string Twips(float points)
+        internal static int Twips(float points)
         {
-            return ((int)Math.Round(points * 20)).ToString();
+            return (int)Math.Round(points * 20);
         }
     }
 
@@ -112,7 +112,7 @@ namespace Syncfusion.DocIO.DLS
         internal W.SectionProperties ToOpenXml()
         {
             var landscape = Orientation == PageOrientation.Landscape;
-            var margin = (int)Math.Round(Margins.All * 20);
+            var margin = WordDocument.Twips(Margins.All);
             return new W.SectionProperties(
                 new W.PageSize { Width = landscape ? 16838U : 11906U, Height = landscape ? 11906U : 16838U, Orient = landscape ? W.PageOrientationValues.Landscape : W.PageOrientationValues.Portrait },
                 new W.PageMargin { Top = margin, Bottom = margin, Left = (uint)margin, Right = (uint)margin });
@@ -178,9 +178,9 @@ namespace Syncfusion.DocIO.DLS
             var table = new W.Table(new W.TableProperties(
                 new W.TableBorders(Border<W.TopBorder>(), Border<W.LeftBorder>(), Border<W.BottomBorder>(), Border<W.RightBorder>(), Border<W.InsideHorizontalBorder>(), Border<W.InsideVerticalBorder>()),
                 new W.TableLayout { Type = W.TableLayoutValues.Fixed },
-                new W.TableCellMarginDefault(new W.TopMargin { Width = padding, Type = W.TableWidthUnitValues.Dxa }, new W.TableCellLeftMargin { Width = short.Parse(padding), Type = W.TableWidthValues.Dxa },
-                    new W.BottomMargin { Width = padding, Type = W.TableWidthUnitValues.Dxa }, new W.TableCellRightMargin { Width = short.Parse(padding), Type = W.TableWidthValues.Dxa })));
-            table.Append(new W.TableGrid(rows[0].Select(c => new W.GridColumn { Width = WordDocument.Twips(c.Width) })));
+                new W.TableCellMarginDefault(new W.TopMargin { Width = padding.ToString(), Type = W.TableWidthUnitValues.Dxa }, new W.TableCellLeftMargin { Width = (short)padding, Type = W.TableWidthValues.Dxa },
+                    new W.BottomMargin { Width = padding.ToString(), Type = W.TableWidthUnitValues.Dxa }, new W.TableCellRightMargin { Width = (short)padding, Type = W.TableWidthValues.Dxa })));
+            table.Append(new W.TableGrid(rows[0].Select(c => new W.GridColumn { Width = WordDocument.Twips(c.Width).ToString() })));
             foreach (var row in rows)
             {
                 table.Append(new W.TableRow(row.Select(c => c.ToOpenXml())));
@@ -216,7 +216,7 @@ namespace Syncfusion.DocIO.DLS
 
         internal W.TableCell ToOpenXml()
         {
-            var properties = new W.TableCellProperties(new W.TableCellWidth { Width = WordDocument.Twips(Width), Type = W.TableWidthUnitValues.Dxa });
+            var properties = new W.TableCellProperties(new W.TableCellWidth { Width = WordDocument.Twips(Width).ToString(), Type = W.TableWidthUnitValues.Dxa });
             if (Merge != null)
             {
                 properties.Append(new W.VerticalMerge { Val = Merge.Value });
