@@ -74,13 +74,16 @@ namespace PhoneScriptBuilder.Tests
 
         protected navigation_branch Branch(panel_navigation nav, string type, string action, int skip_to, params (string name, string value)[] conditions)
         {
-            var branch = new navigation_branch { condition_index = nav.navigation_branches.Count + 1, branch_action = action };
-            branch.branch_conditions.condition_type = type;
-            branch.branch_conditions.branching_conditions = conditions.Select((c, i) => new branching_condition { branch_index = i + 1, variable_name = c.name, variable_value = c.value }).ToList();
+            var branch = new navigation_branch { condition_index = nav.navigation_branches.Count + 1, branch_action = action, branch_conditions = Group(type, conditions) };
             branch.branch_selected_panel = skip_to == 0 ? null : new panel_navigation_details { panel_index = skip_to };
             branch.branch_selected_results = ResultItems(a => skip_to == 0);
             nav.navigation_branches.Add(branch);
             return branch;
+        }
+
+        protected static condition_group Group(string type, params (string name, string value)[] conditions)
+        {
+            return new condition_group { condition_type = type, branching_conditions = conditions.Select((c, i) => new branching_condition { branch_index = i + 1, variable_name = c.name, variable_value = c.value }).ToList() };
         }
 
         private List<call_result_items> ResultItems(Func<int, bool> selected)

@@ -10,11 +10,6 @@ namespace PhoneScriptBuilder.Tests
     /// </summary>
     public class RuleTests : PageTest
     {
-        private static condition_group Group(string type, params (string name, string value)[] conditions)
-        {
-            return new condition_group { condition_type = type, branching_conditions = conditions.Select((c, i) => new branching_condition { branch_index = i + 1, variable_name = c.name, variable_value = c.value }).ToList() };
-        }
-
         [Fact]
         public void BranchingFormula_MatchTypesChoicesAndSubGroups()
         {
