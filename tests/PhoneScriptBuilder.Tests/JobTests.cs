@@ -250,6 +250,7 @@ namespace PhoneScriptBuilder.Tests
             Script.db_fields.Add(new database_fields { db_field_index = 1, db_field_abbreviation = "Region", db_field_choices = "North\nSouth" });
             Navigate(1, "Next", "Skip", 2);
             var nav = Navigate(2, "Next", "Branching");
+            Branch(nav, "All", "Skip", 3);
             Branch(nav, "All", "Skip", 3, ("buy", "No"));
             Branch(nav, "All", "End Call", 0, ("buy", "Yes"), ("Region", "South"));
 
@@ -264,6 +265,8 @@ namespace PhoneScriptBuilder.Tests
             Assert.Equal(1, Alerts("DataCollectionRequiredAlert"));
             Page.Find(".callscript-input").Change("Ann");
             Click("Next");
+            Click("Next");
+            Assert.Equal("2) Panel Title", Page.Find(".modal-testscript .panel-edit-title").TextContent);
             Page.FindAll(".samplescript_mc input")[0].Change("Yes");
             Click("Next");
 

@@ -23,6 +23,9 @@ namespace PhoneScriptBuilder.Tests
 
             Assert.Equal("([a] == 'x') and ([colour_2] == 'True') and (([b] == 'y') or ([c] == 'z')) and (([d] != 'w'))", Page.Instance.BuildStringFormula(all));
             Assert.Equal("(([a] == 'x')) or (([b] == 'y'))", Page.Instance.BuildStringFormula(onlysubgroups));
+            var dropped = Group("All", ("colour", "Green"));
+            dropped.sub_groups.AddRange(new[] { Group("Any", ("a", "x")), Group("None") });
+            Assert.Equal("(([a] == 'x'))", Page.Instance.BuildStringFormula(dropped));
         }
 
         [Fact]
@@ -64,7 +67,7 @@ namespace PhoneScriptBuilder.Tests
         [Fact]
         public void PlainText_DropsMarkupCommentsAndScripts()
         {
-            Assert.Equal("Hello World\nA & B", Index.ConvertToPlainText("<p>Hello <b>World</b></p><!-- note --><br><script>x()</script><style>p{}</style><p>A &amp; B</p>\n "));
+            Assert.Equal("Hello World\n\nA & B", Index.ConvertToPlainText("<p>Hello <b>World</b></p><!-- note --><br><script>x()</script><style>p{}</style><p>A &amp; B</p>\n "));
         }
 
         [Fact]

@@ -216,12 +216,14 @@ namespace PhoneScriptBuilder.Pages
             PSBM.script_merge_fields.Remove(itemtodelete);
             // The snapshot entry is removed as well. Otherwise closing the pane would look up an
             // index that no longer exists in script_merge_fields.
-            originalmfs.Remove(originalmfs.Where(a => a.merge_fields_index == merge_field_index).FirstOrDefault());
+            var originalmf = originalmfs.Where(a => a.merge_fields_index == merge_field_index).FirstOrDefault();
+            originalmfs.Remove(originalmf);
             foreach (var panel in PSBM.script_panels)
             {
                 // Removes every token for the deleted field from the panel text, using the same
-                // encoded form as the rename.
-                panel.panel_html = panel.panel_html.Replace("&nbsp;!&lt;&lt;!" + itemtodelete.abbreviation + "!&gt;&gt;!", "");
+                // encoded form as the rename. The tokens still hold the abbreviation the field had
+                // when the pane opened, even if it was renamed since.
+                panel.panel_html = panel.panel_html.Replace("&nbsp;!&lt;&lt;!" + (originalmf ?? itemtodelete).abbreviation + "!&gt;&gt;!", "");
             }
 
 

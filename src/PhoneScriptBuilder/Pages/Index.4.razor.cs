@@ -114,19 +114,26 @@ namespace PhoneScriptBuilder.Pages
                     {
                         // Branches are tried in list order and the first whose formula is true
                         // wins; if none is true the panel stays where it is.
-                        Expression e = new Expression(BuildStringFormula(nb.branch_conditions));
+                        // A branch with no conditions left in its formula is never taken.
+                        var formula = BuildStringFormula(nb.branch_conditions);
+                        if (formula == "")
+                        {
+                            continue;
+                        }
+                        Expression e = new Expression(formula);
+                        // A variable that was never collected, such as an optional question left
+                        // blank, is compared as an empty answer.
+                        e.EvaluateParameter += (name, args) => { if (!e.Parameters.ContainsKey(name)) args.Result = ""; };
 
                         //Add variables
                         foreach(var cda in SS.CallData)
                         {
                             // Every collected value is passed as a parameter so the bracketed
-                            // names in the formula resolve; a name with no collected value has no
-                            // parameter.
+                            // names in the formula resolve.
                             e.Parameters[cda.variable_name] = cda.variable_value;
                         }
 
-                        // The cast assumes the formula yields a boolean; an empty formula or a
-                        // non-boolean result throws here.
+                        // The cast assumes the formula yields a boolean.
                         bool result = (bool)e.Evaluate();
                         if (result)
                         {
@@ -179,6 +186,9 @@ namespace PhoneScriptBuilder.Pages
             string groupoperator = " and ";
             if (cg.condition_type == "Any") { groupoperator = " or "; }
 
+            // A sub group with nothing in its formula is left out, like a condition that drops out.
+            var subformulas = cg.sub_groups.Select(scg => BuildStringFormula(scg)).Where(a => a != "").ToList();
+
             if (cg.branching_conditions.Any())
             {
                 List<branching_condition> newbclist = new List<branching_condition>();
@@ -220,9 +230,9 @@ namespace PhoneScriptBuilder.Pages
                 // give ([a] == 'x') or ([b] == 'y').
                 sformula = String.Join(groupoperator, newbclist.Select(a => "([" + a.variable_name + "]" + stringoperator + "'" + a.variable_value + "')").ToList());
 
-                // The joiner is added only when sub groups follow, so the formula never ends with
-                // a dangling operator.
-                if (cg.sub_groups.Any())
+                // The joiner is added only when terms come before it and sub groups follow, so
+                // the formula never starts or ends with a dangling operator.
+                if (newbclist.Any() && subformulas.Any())
                 {
                     sformula += groupoperator;
                 }
@@ -232,7 +242,7 @@ namespace PhoneScriptBuilder.Pages
 
             // Each sub group is wrapped in brackets and joined to the next with the group's own
             // operator.
-            sformula += String.Join(groupoperator, cg.sub_groups.Select(scg => "(" + BuildStringFormula(scg) + ")"));
+            sformula += String.Join(groupoperator, subformulas.Select(a => "(" + a + ")"));
 
             return sformula;
         }
@@ -331,9 +341,13 @@ namespace PhoneScriptBuilder.Pages
                 case HtmlNodeType.Element:
                     switch (node.Name)
                     {
-                        // Paragraphs add no break of their own; only br emits a newline, and every
-                        // element's children are still walked.
+                        // A paragraph after other content starts on a new line, as br does, and
+                        // every element's children are still walked.
                         case "p":
+                            if (node.PreviousSibling != null)
+                            {
+                                outText.Write("\n");
+                            }
                             break;
                         case "br":
                             outText.Write("\n");
